@@ -45,9 +45,6 @@ public class TachometerTests
 
     static meterscript Meter(GameObject compass) => compass.GetComponent<Tachometer>().meter;
 
-    static string RedBars(meterscript meter) =>
-        string.Concat(meter.szamlapok[0].forgo.szamok.Select(m => m.r.transform.Find("Custom Redline") == null ? '-' : 'x'));
-
     [Fact]
     public void LoadingTheModTakesTheDdsFilesAndAddsTheCatalogueItem()
         {
@@ -109,7 +106,7 @@ public class TachometerTests
             var compass = Saved(tachIds[5]);
             Engine.RunFrame();
             var meter = Meter(compass);
-            return meter.OffM.mainTexture.name + RedBars(meter);
+            return meter.OffM.mainTexture.name + string.Concat(meter.szamlapok[0].forgo.szamok.Select(m => m.r.transform.Find("Custom Redline") == null ? '-' : 'x'));
             }
         Assert.Equal(Look(), Look());
         }
