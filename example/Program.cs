@@ -34,10 +34,11 @@ foreach (var compass in compasses)
     }
 
 // The tachometer spawned from the catalogue is the compass made last.
-var meter = compasses.Last().GetComponent<Tachometer>().meter;
+var spawned = compasses.Last();
+var meter = spawned.GetComponent<Tachometer>().meter;
 var car = new GameObject("car").AddComponent<carscript>();
 car.Engine = new enginescript { rpm = float.Parse(args[1]) };
-compasses.Last().transform.SetParent(car.transform);
+spawned.transform.SetParent(car.transform);
 foreach (var lamps in new[] { 0, 1 })
     {
     car.lampak = lamps;
