@@ -59,7 +59,7 @@ namespace MITATEC
             itemdatabase.d.items = itemdatabase.d.items.Append(pfab).ToArray();                          // add the spawned object to the item database
             // Turns off the first collider found on the display compass copy, so the catalogue
             // item can be aimed through.
-            pfab.GetComponentInChildren<Collider>().enabled = false;                                     // so that we can aim through it without problems
+            pfab.GetComponentInChildren<Collider>(true).enabled = false;                                 // so that we can aim through it without problems
             }
         public override bool LoadInDB => true;
         internal sealed class TachSpawner : MonoBehaviour
@@ -231,7 +231,7 @@ namespace MITATEC
                                         customredline.AddComponent<MeshRenderer>().material = new Material(Shader.Find("Unlit/Color")) { color = Color.red * 0.5f };
                                         }
                                     else // otherwise hide the usable child object
-                                        gameObject.GetComponentInChildren<usablescript>().gameObject.SetActive(false);
+                                        gameObject.GetComponentInChildren<usablescript>(true).gameObject.SetActive(false);
                                     }
                                 }
                             }

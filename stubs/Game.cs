@@ -14,7 +14,7 @@ public class mainscript : MonoBehaviour
     public void PostSpawn(GameObject item) => Debug.Log("spawned " + item.name);
     /// <summary>
     /// Empties the scene and sets up a world with the given seed: the save data, and the item
-    /// database with its prefabs under an inactive holder, so that they never run.
+    /// database with its prefabs held, as assets, outside the scene, so that they never run.
     /// </summary>
     public static void Load(int seed)
         {
@@ -23,7 +23,6 @@ public class mainscript : MonoBehaviour
         M.seed = seed;
         savedatascript.d = new savedatascript();
         var holder = new GameObject("prefabs").transform;
-        holder.gameObject.SetActive(false);
         var compass = Part("gww2compass", holder);
         Drawn(compass); // the compass face
         compass.AddComponent<Collider>();
@@ -38,6 +37,7 @@ public class mainscript : MonoBehaviour
         Part("use", compass.transform).AddComponent<usablescript>();
         itemdatabase.d = new itemdatabase { gww2compass = compass, gerror = Part("gerror", holder), ggold = Part("ggold", holder) };
         itemdatabase.d.items = new[] { compass, itemdatabase.d.gerror, itemdatabase.d.ggold };
+        Engine.Forget(holder);
         }
     static GameObject Part(string name, Transform parent)
         {

@@ -105,9 +105,11 @@ namespace UnityEngine
             }
         public T GetComponent<T>() where T : class => components.OfType<T>().FirstOrDefault();
         public T[] GetComponents<T>() where T : class => components.OfType<T>().ToArray();
-        /// <summary>This object, then its children depth first, inactive ones included.</summary>
-        public T GetComponentInChildren<T>() where T : class =>
-            GetComponent<T>() ?? transform.children.Select(c => c.gameObject.GetComponentInChildren<T>()).FirstOrDefault(c => c != null);
+        public T GetComponentInChildren<T>() where T : class => GetComponentInChildren<T>(false);
+        /// <summary>This object, then its children depth first; inactive ones only when asked.</summary>
+        public T GetComponentInChildren<T>(bool includeInactive) where T : class =>
+            !includeInactive && !activeInHierarchy ? null :
+            GetComponent<T>() ?? transform.children.Select(c => c.gameObject.GetComponentInChildren<T>(includeInactive)).FirstOrDefault(c => c != null);
         }
 
     public class Component : Object
@@ -273,7 +275,8 @@ namespace UnityEngine
                 }
             doomed.Clear();
             }
-        static void Forget(Transform transform)
+        /// <summary>Takes an object and its children out of the scene, as assets that never run.</summary>
+        internal static void Forget(Transform transform)
             {
             scene.Remove(transform.gameObject);
             foreach (var child in transform.children) Forget(child);

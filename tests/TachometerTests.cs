@@ -55,8 +55,8 @@ public class TachometerTests
         var item = itemdatabase.d.items.Last();
         Assert.Equal("Tachometer", item.name);
         Assert.False(item.transform.parent.gameObject.activeSelf);
-        Assert.Equal(180f, item.GetComponentInChildren<compassscript>().transform.localRotation.eulerAngles.y);
-        Assert.False(item.GetComponentInChildren<Collider>().enabled);
+        Assert.Equal(180f, item.GetComponentInChildren<compassscript>(true).transform.localRotation.eulerAngles.y);
+        Assert.False(item.GetComponentInChildren<Collider>(true).enabled);
         Assert.Contains(item.GetComponents<MonoBehaviour>(), b => b.GetType().Name == "TachSpawner");
         mod.dbLoad();
         Assert.Single(itemdatabase.d.gww2compass.GetComponents<Tachometer>());
