@@ -36,14 +36,14 @@ namespace MITATEC
             // afterwards carries Tachometer, and the null check keeps a repeated dbLoad from
             // adding a second one.
             if (itemdatabase.d.gww2compass.GetComponent<Tachometer>() == null) itemdatabase.d.gww2compass.AddComponent<Tachometer>();
-            List<Texture> spritelist = new List<Texture>();
+            List<Texture> textureList = new List<Texture>();
             // The order Directory.GetFiles returns fixes each texture's index, so adding or
             // removing a file changes which face a given seed picks; the test ignores case and
             // matches any name ending in "dds".
-            foreach (string i in Directory.GetFiles(TLDLoader.ModLoader.GetModAssetsFolder(this)))
-                { if (i.ToLower().EndsWith("dds")) spritelist.Add(TLDLoader.LoadAssets.LoadTexture(this, Path.GetFileName(i), false)); }
+            foreach (string file in Directory.GetFiles(TLDLoader.ModLoader.GetModAssetsFolder(this)))
+                { if (file.ToLower().EndsWith("dds")) textureList.Add(TLDLoader.LoadAssets.LoadTexture(this, Path.GetFileName(file), false)); }
                  // only dds files are loaded as textures
-            textures = spritelist.ToArray();
+            textures = textureList.ToArray();
 
             // the internal class will be a spawner of this child object
             GameObject tachplaceholder = new GameObject("TachPlaceholder");
@@ -93,17 +93,17 @@ namespace MITATEC
             public attachablescript attach;
             public void Start()
                 {
-                if (TryGetComponent<tosaveitemscript>(out tosaveitemscript tolod))
+                if (TryGetComponent<tosaveitemscript>(out tosaveitemscript saveItem))
                     {
                     // idInSave must be set before it seeds the random source and the IsTach test,
                     // so an item that has not started yet is started here first.
-                    if (!tolod.started) tolod.FStart();
+                    if (!saveItem.started) saveItem.FStart();
                     // Mixing the id with the world seed gives the same face and the same redline
                     // pattern on every load of the same world, but only while the texture list and
-                    // the order of rr.Next calls stay the same: one draw picks the face, then one
+                    // the order of random.Next calls stay the same: one draw picks the face, then one
                     // draw is made per mark.
-                    System.Random rr = new System.Random(tolod.idInSave * 987 * mainscript.M.seed);
-                    if (IsTach(tolod.idInSave))
+                    System.Random random = new System.Random(saveItem.idInSave * 987 * mainscript.M.seed);
+                    if (IsTach(saveItem.idInSave))
                         {
                         // Runs before the face is built, so other gauge components on this object
                         // are gone before this one takes the meter over.
@@ -124,7 +124,7 @@ namespace MITATEC
                             meterface.AddComponent<MeshFilter>().mesh = itemdatabase.d.gerror.GetComponentInChildren<MeshFilter>().mesh;
                             meter.R = meterface.AddComponent<MeshRenderer>();
                             meter.OffM = new Material(Shader.Find("Standard"));
-                            meter.OffM.mainTexture = textures[rr.Next(0, textures.Length)];
+                            meter.OffM.mainTexture = textures[random.Next(0, textures.Length)];
                             // Setting _Mode alone does not change Standard shader keywords, so the
                             // blend, ZWrite and keyword settings below switch the material into
                             // alpha blending by hand, and queue 3000 draws it with transparent
@@ -165,14 +165,14 @@ namespace MITATEC
                                     {
                                     // keep only digits and the minus sign
                                     separated[0] = Regex.Replace(separated[0], "[^0-9-]+", "");
-                                    if (float.TryParse(separated[0], out float t2)) minangle = t2;
+                                    if (float.TryParse(separated[0], out float angle)) minangle = angle;
                                     }
                                 if (separated.Length > 1)
                                     {
                                     if (separated[1] != null)
                                         {
                                         separated[1] = Regex.Replace(separated[1], "[^0-9-]+", "");
-                                        if (float.TryParse(separated[1], out float t3)) maxangle = t3;
+                                        if (float.TryParse(separated[1], out float angle)) maxangle = angle;
                                         }
                                     }
                                 if (separated.Length > 2)
@@ -215,13 +215,13 @@ namespace MITATEC
                                 var szs = m.forgo.szamok;
                                 for (int i = 0; i < szs.Length; i++)
                                     {
-                                    // Every original mark is hidden; rr.Next(0, 3) returns 0, 1 or
+                                    // Every original mark is hidden; random.Next(0, 3) returns 0, 1 or
                                     // 2, so about one mark in three gets a dim red bar, which is
                                     // parented to the mark's transform and still shows because
                                     // only the mark's renderer is disabled.
                                     szs[i].r.transform.localScale = new Vector3(1, 1, 1);
                                     szs[i].r.enabled = false;
-                                    if (rr.Next(0, 3) == 1)
+                                    if (random.Next(0, 3) == 1)
                                         {
                                         GameObject customredline = new GameObject("Custom Redline");
                                         customredline.transform.SetParent(szs[i].r.transform,false);
@@ -251,15 +251,15 @@ namespace MITATEC
                 {
                 if (meter == null) return;
                 var car = GetComponentInParent<carscript>();
-                float r = 0;
+                float rpm = 0;
                 if (car != null)
                     {
-                    if (car.Engine != null) r = car.Engine.rpm;
+                    if (car.Engine != null) rpm = car.Engine.rpm;
                     meter.R.material = car.lampak == 0 || !car.ignition ? meter.OffM : meter.OnM;
                     }
                 foreach (var m in meter.mutatok)
                     {
-                    m.value = r;
+                    m.value = rpm;
                     Material material = m.mutato.OffM;
                     if (car != null && car.lampak != 0 && car.ignition) material = m.mutato.OnM;
                     m.mutato.R.material = material;
