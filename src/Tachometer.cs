@@ -278,7 +278,7 @@ namespace MITATEC
                         {
                         if (component != this)
                             {
-                            string typeName = component.GetType().Name.ToString().ToLower();
+                            string typeName = component.GetType().Name.ToLower();
                             if (typeName.Contains("renbevio") || typeName.Contains("tacho") || typeName.Contains("kelvaro") ||
                                 typeName.Contains("temp") || typeName.Contains("guage") || typeName.Contains("fuel") || typeName.Contains("gauge")
                                 || typeName.Contains("distance"))
