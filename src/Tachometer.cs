@@ -127,8 +127,8 @@ namespace MITATEC
                             meter.OffM.mainTexture = textures[random.Next(0, textures.Length)];
                             // Setting _Mode alone does not change Standard shader keywords, so the
                             // blend, ZWrite and keyword settings below switch the material into
-                            // alpha blending by hand, and queue 3000 draws it with transparent
-                            // objects.
+                            // alpha blending by hand, and the Transparent queue draws it with
+                            // transparent objects.
                             meter.OffM.SetFloat("_Mode", 2);
                             meter.OffM.SetInt("_SrcBlend", (int)UnityEngine.Rendering.BlendMode.SrcAlpha);
                             meter.OffM.SetInt("_DstBlend", (int)UnityEngine.Rendering.BlendMode.OneMinusSrcAlpha);
@@ -138,7 +138,7 @@ namespace MITATEC
                             meter.OffM.EnableKeyword("_ALPHAPREMULTIPLY_ON");
                             meter.OffM.SetFloat("_SpecularHighlights", 0f);
                             meter.OffM.EnableKeyword("_SPECULARHIGHLIGHTS_OFF");
-                            meter.OffM.renderQueue = 3000;
+                            meter.OffM.renderQueue = (int)UnityEngine.Rendering.RenderQueue.Transparent;
                             // The lit material is a copy of the unlit one whose emission uses the
                             // same texture, so the face glows with its own image at 0.8 grey.
                             meter.OnM = new Material(meter.OffM);
@@ -219,7 +219,7 @@ namespace MITATEC
                                     // 2, so about one mark in three gets a dim red bar, which is
                                     // parented to the mark's transform and still shows because
                                     // only the mark's renderer is disabled.
-                                    szs[i].r.transform.localScale = new Vector3(1, 1, 1);
+                                    szs[i].r.transform.localScale = Vector3.one;
                                     szs[i].r.enabled = false;
                                     if (random.Next(0, 3) == 1)
                                         {

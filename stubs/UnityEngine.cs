@@ -126,7 +126,7 @@ namespace UnityEngine
         internal readonly List<Transform> children = new List<Transform>();
         public Transform parent { get; private set; }
         public Vector3 localPosition;
-        public Vector3 localScale = new Vector3(1, 1, 1);
+        public Vector3 localScale = Vector3.one;
         public Quaternion localRotation;
         public Vector3 position => parent == null ? localPosition : parent.position + localPosition;
         public Quaternion rotation => parent == null ? localRotation : parent.rotation.Turn(localRotation.eulerAngles);
@@ -222,6 +222,7 @@ namespace UnityEngine
             {
             this.x = x; this.y = y; this.z = z;
             }
+        public static Vector3 one => new Vector3(1, 1, 1);
         public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
         }
 
@@ -300,4 +301,5 @@ namespace UnityEngine.Rendering
     {
     public enum BlendMode { SrcAlpha = 5, OneMinusSrcAlpha = 10 }
     public enum ReflectionProbeUsage { Off = 0 }
+    public enum RenderQueue { Transparent = 3000 }
     }
